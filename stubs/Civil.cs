@@ -123,9 +123,11 @@ namespace Autodesk.Civil.DatabaseServices
 
         internal abstract List<Facet> ComputeFacets();
 
-        public GeneralSurfaceProperties GetGeneralProperties()
+        public GeneralSurfaceProperties GetGeneralProperties() => GeneralProperties(Facets);
+
+        private static GeneralSurfaceProperties GeneralProperties(List<Facet> facets)
         {
-            var elevations = Facets.SelectMany(f => f.Corners).Select(c => c.Z).ToList();
+            var elevations = facets.SelectMany(f => f.Corners).Select(c => c.Z).ToList();
             return new GeneralSurfaceProperties(elevations.Min(), elevations.Max());
         }
 
@@ -140,13 +142,14 @@ namespace Autodesk.Civil.DatabaseServices
             if (!StyleId.IsValid)
                 return;
             var style = (SurfaceStyle)StyleId.Open(OpenMode.ForRead, false, false);
-            var properties = GetGeneralProperties();
+            var facets = Facets;
+            var properties = GeneralProperties(facets);
             var levels = new List<double>();
             if (style.GetDisplayStylePlan(SurfaceDisplayStyleType.MajorContour).Visible)
                 levels.AddRange(SurfaceGeometry.Multiples(style.ContourStyle.MajorContourInterval, properties.MinimumElevation, properties.MaximumElevation));
             if (style.GetDisplayStylePlan(SurfaceDisplayStyleType.MinorContour).Visible)
                 levels.AddRange(SurfaceGeometry.Multiples(style.ContourStyle.MinorContourInterval, properties.MinimumElevation, properties.MaximumElevation));
-            entitySet.Add(new BlockReference(SurfaceGeometry.Contours(Facets, levels.Distinct())));
+            entitySet.Add(new BlockReference(SurfaceGeometry.Contours(facets, levels.Distinct())));
         }
     }
 
