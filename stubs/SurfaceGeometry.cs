@@ -18,10 +18,11 @@ namespace Autodesk.Civil.DatabaseServices
         internal Facet(Coordinate[] corners)
         {
             Corners = corners;
+            Shape = SurfaceGeometry.Factory.CreatePolygon(new[] { corners[0], corners[1], corners[2], corners[0] });
         }
 
         internal Coordinate[] Corners { get; }
-        internal Polygon Shape => SurfaceGeometry.Factory.CreatePolygon(new[] { Corners[0], Corners[1], Corners[2], Corners[0] });
+        internal Polygon Shape { get; }
 
         // The elevation of the triangle's plane at a point.
         internal double ElevationAt(Coordinate p)
