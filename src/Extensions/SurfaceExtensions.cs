@@ -114,7 +114,7 @@ namespace C3dSurfaceLispExtension_v6.Extensions
             {
                 // Indices rise from 1 until a name is unused: with "Vol" and "Vol(1)" taken, it
                 // returns "Vol(2)". Only names of TinSurface objects are compared.
-                name = string.Format(nameTemplate + "({0})", ++index);
+                name = string.Format("{0}({1})", nameTemplate, ++index);
             }
             return name;
         }

@@ -70,6 +70,9 @@ namespace C3dSurfaceLispExtension_v6.Tests
             var volumes = surface.GetVolumeProperties();
             Assert.Equal(25, volumes.UnadjustedCutVolume, 6);
             Assert.Equal(225, volumes.UnadjustedFillVolume, 6);
+
+            Tin(_drawing.Database, "Vol{0}", 0, 0);
+            Assert.Equal("Vol{0}(1)", Call("CreateTinVolumeSurface", _drawing.VolumeArguments("Vol{0}")));
         }
 
         [Fact]
