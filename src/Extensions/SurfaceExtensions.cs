@@ -124,8 +124,8 @@ namespace C3dSurfaceLispExtension_v6.Extensions
             CivilDocument doc = CivilDocument.GetCivilDocument(surfId.Database);
             var interval = GetElevationsIntervalForStyle(surfId);
             var tmpStyleId = CreateTmpSurfaceStyleForZeroElevationShowOnly(doc, interval, out var name);
-            var explodedContoursEnities = new List<Curve>();
-            using (DBObjectCollection symposes = new DBObjectCollection())
+            var explodedContours = new List<Curve>();
+            using (DBObjectCollection blockParts = new DBObjectCollection())
             {
                 using (DBObjectCollection entityColl = new DBObjectCollection())
                 {
@@ -147,17 +147,17 @@ namespace C3dSurfaceLispExtension_v6.Extensions
                                     // The surface explodes into block references; exploding each
                                     // of them gives the contour pieces, and the using disposes
                                     // each first-level object once it is exploded.
-                                    blockRef.Explode(symposes);
+                                    blockRef.Explode(blockParts);
                                 }
                             }
                         }
 
-                        foreach (DBObject dbo in symposes)
+                        foreach (DBObject dbo in blockParts)
                         {
                             // Curves are kept for the caller, who then owns them; other pieces are
                             // disposed here.
                             if (dbo is Curve contour)
-                                explodedContoursEnities.Add(contour);
+                                explodedContours.Add(contour);
                             else
                                 dbo.Dispose();
                         }
@@ -166,7 +166,7 @@ namespace C3dSurfaceLispExtension_v6.Extensions
             }
 
             doc.Styles.SurfaceStyles.Remove(name);
-            return explodedContoursEnities;
+            return explodedContours;
         }
 
         private static List<string> GetSurfacesNames(this CivilDocument civilDocument)
