@@ -38,16 +38,14 @@ namespace C3dSurfaceLispExtension_v6
         [LispFunction("CreateTinVolumeSurface")]
         public object CreateTinVolumeSurface(ResultBuffer rbArgs)
         {
-            NamedObjectId volTin, baseTmp;
-            if (TinVolumeSurfaceCreator.CreateTinVolumeSurfaceGeneral(rbArgs,false, out volTin, out baseTmp, out _)) return volTin.Name;
+            if (TinVolumeSurfaceCreator.CreateTinVolumeSurfaceGeneral(rbArgs,false, out NamedObjectId volTin, out _, out _)) return volTin.Name;
             return null;
         }
 
         [LispFunction("C3DSurface_CreateTinVolumeSurface")]
         public object C3DSurface_CreateTinVolumeSurface(ResultBuffer rbArgs)
         {
-            NamedObjectId volTin, baseTmp;
-            if (TinVolumeSurfaceCreator.CreateTinVolumeSurfaceGeneral(rbArgs, false, out volTin, out baseTmp, out _)) return volTin.Id;
+            if (TinVolumeSurfaceCreator.CreateTinVolumeSurfaceGeneral(rbArgs, false, out NamedObjectId volTin, out _, out _)) return volTin.Id;
             return null;
         }
 
@@ -77,14 +75,13 @@ namespace C3dSurfaceLispExtension_v6
             if (TinVolumeSurfaceCreator.CreateTinVolumeSurfaceGeneral(rbArgs,true, out volTin, out baseTmp, out compTmp)
                 && baseTmp.IsValid && compTmp.IsValid)
             {
-                ResultBuffer resBuf =new ResultBuffer(
+                return new ResultBuffer(
                     new TypedValue((int)LispDataType.ListBegin),            // 5016
                     new TypedValue((int)LispDataType.ObjectId, volTin.Id),
                     new TypedValue((int)LispDataType.ObjectId, baseTmp.Id),
                     new TypedValue((int)LispDataType.ObjectId, compTmp.Id),
                     new TypedValue((int)LispDataType.ListEnd)
                 );
-                return resBuf;
             }
             return null;
         }
@@ -219,8 +216,7 @@ namespace C3dSurfaceLispExtension_v6
                     edt.WriteMessage("Wrong point!");
                     return null;
                 }
-                Point3d p = (Point3d)item.Value;
-                boundPoints.Add(p);
+                boundPoints.Add((Point3d)item.Value);
             }
 
             if (!boundPoints[0].IsEqualTo(boundPoints[boundPoints.Count -1]))
@@ -240,14 +236,11 @@ namespace C3dSurfaceLispExtension_v6
                 }
             }
 
-            var resBuf = new ResultBuffer(
+            return new ResultBuffer(
                 new TypedValue((int)LispDataType.Double, volInfo.Cut),
                 new TypedValue((int)LispDataType.Double, volInfo.Fill),
                 new TypedValue((int)LispDataType.Double, volInfo.Net)
-            );      
-            
-            return resBuf;
-
+            );
         }
 
         /// <summary>

@@ -83,12 +83,11 @@ namespace C3dSurfaceLispExtension_v6.Extensions
                 newSurf.StyleId = styleId;
             }
 
-            var retVal = new NamedObjectId
+            return new NamedObjectId
             {
                 Name = newSurfName,
                 Id = surfId,
             };
-            return retVal;
         }
 
         public static void SetStyleAndLayer(this ObjectId tinVolumeSurfaceId, ObjectId surfStyleId, ObjectId layerId)

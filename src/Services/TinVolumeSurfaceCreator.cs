@@ -94,15 +94,14 @@ namespace C3dSurfaceLispExtension_v6.Services
             return false;
         }
 
-        private static NamedObjectId Create(Autodesk.Civil.ApplicationServices.CivilDocument civilDocument, string nameTemplate, ObjectId usedBaseTinId, ObjectId usedCompTinId)
+        private static NamedObjectId Create(CivilDocument civilDocument, string nameTemplate, ObjectId usedBaseTinId, ObjectId usedCompTinId)
         {
             string name = civilDocument.GetNewUniqueSurfaceName(nameTemplate);
-            var data = new NamedObjectId
+            return new NamedObjectId
             {
                 Name = name,
                 Id = TinVolumeSurface.Create(name, usedBaseTinId, usedCompTinId),
             };
-            return data;
         }
     }
 }
